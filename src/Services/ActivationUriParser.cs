@@ -37,5 +37,5 @@ public static class ActivationUriParser
             .FirstOrDefault(uri => uri is not null);
 
     private static Uri? Accept(Uri? uri)
-        => uri is { IsAbsoluteUri: true } && uri.Scheme == Scheme ? uri : null;
+        => uri?.Scheme == Scheme ? uri : null;
 }
