@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json.Nodes;
 
 namespace EvroVan.Services;
@@ -62,9 +63,9 @@ internal static class JsonObjectExtensions
             return doubleValue;
         }
 
-        // String parsing uses the current culture, so a string like "1,5" may parse differently by
+        // String parsing uses the invariant culture, so a string like "1.5" reads the same under any
         // locale.
-        return double.TryParse(obj[key]?.ToString(), out var parsed) ? parsed : fallback;
+        return double.TryParse(obj[key]?.ToString(), CultureInfo.InvariantCulture, out var parsed) ? parsed : fallback;
     }
 
     public static bool OptionalBool(this JsonObject obj, string key, bool fallback = false)

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json.Nodes;
 using EvroVan.Services;
 using Xunit;
@@ -44,7 +45,7 @@ public sealed class ServiceTests
     [Fact]
     public void ReadsJsonFieldsWithTheirFallbacks()
     {
-        var obj = JsonNode.Parse("""{"count":"42","ratio":4.5,"name":null,"text":"null","flag":"TRUE","child":{}}""")!.AsObject();
+        var obj = JsonNode.Parse("""{"count":"42","ratio":4.5,"name":null,"text":"null","flag":"TRUE","price":"1.5","child":{}}""")!.AsObject();
 
         Assert.Contains("missing", Assert.Throws<InvalidOperationException>(() => obj.RequiredString("missing")).Message);
         Assert.Contains("absent", Assert.Throws<InvalidOperationException>(() => obj.RequiredObject("absent")).Message);
@@ -56,5 +57,17 @@ public sealed class ServiceTests
         Assert.Null(obj.OptionalStringOrNull("text"));
         Assert.True(obj.OptionalBool("flag"));
         Assert.Equal(4.5, obj.OptionalDouble("ratio"));
+
+        // A decimal string keeps its dot under a locale with comma decimals.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+        try
+        {
+            Assert.Equal(1.5, obj.OptionalDouble("price"));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 }
