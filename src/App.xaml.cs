@@ -83,7 +83,7 @@ namespace EvroVan
             _window.Activate();
 
             // 本次冷启动自身带着的激活参数（例如协议跳转直接拉起主实例时）
-            ForwardActivation(current.GetActivatedEventArgs());
+            ForwardActivation(current.GetActivatedEventArgs(), isOwnLaunch: true);
         }
 
         /// <summary>
@@ -101,10 +101,11 @@ namespace EvroVan
             });
         }
 
-        private void ForwardActivation(AppActivationArguments args)
+        private void ForwardActivation(AppActivationArguments args, bool isOwnLaunch = false)
         {
-            // Falls back to the process command line when the activation arguments yield no link.
-            var uri = ActivationUriParser.TryParse(args) ?? ActivationUriParser.TryParseCommandLine();
+            // Falls back to the process command line only for this process's own launch: a redirected
+            // activation carries its link in its arguments, and the command line is this process's own.
+            var uri = ActivationUriParser.TryParse(args) ?? (isOwnLaunch ? ActivationUriParser.TryParseCommandLine() : null);
             if (uri is not null)
             {
                 _window?.HandleActivationUri(uri);
